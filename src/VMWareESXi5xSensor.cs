@@ -98,7 +98,7 @@ namespace VMwarevCenter5xSensor
                         vmWare.printEntityCounters("ClusterComputeResource");
                         vmWare.printEntityCounters("Datastore");
                         vmWare.printEntityCounters("ComputeResource");
-                        if (String.IsNullOrEmpty(sXmlInput))
+                        if (sXmlInput.Equals("<prtg>" + Environment.NewLine))
                         {
                             iExitCode = 2;
                             sErrorMessage = "No machine found with the given MOID: "+_moid;
@@ -624,9 +624,9 @@ namespace VMwarevCenter5xSensor
             ManagedObjectReference mor_ServiceInstance2 = new ManagedObjectReference();
             mor_ServiceInstance2.type = "ServiceInstance";
             mor_ServiceInstance2.Value = "ServiceInstance";
-            ServiceContent serviceContent2 = _service.RetrieveServiceContent(mor_ServiceInstance2);
             try
             {
+                ServiceContent serviceContent2 = _service.RetrieveServiceContent(mor_ServiceInstance2);
                 _service.Logout(serviceContent2.sessionManager);
             }
             catch(Exception ex)
