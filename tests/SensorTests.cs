@@ -111,6 +111,14 @@ namespace VMwarevCenter5xSensor.Tests
             return Regex.Replace(match.Groups[1].Value, "\\s+", " ");
         }
 
+        /// <summary>
+        /// The pattern of the error document with exit code 2 and the text.
+        /// </summary>
+        private static string ErrorDocument(string text)
+        {
+            return "^<prtg>\\s*<error>2</error>\\s*<text>" + text + "</text>\\s*</prtg>\\s*$";
+        }
+
         [Fact]
         public void Usage_help_names_the_program_and_exits_1()
         {
@@ -153,7 +161,7 @@ namespace VMwarevCenter5xSensor.Tests
         {
             (int code, string output) = Run("-s=127.0.0.1:" + standIn.Port, "-u=root", "-p=wrong", "-l=vm");
             Assert.Equal(2, code);
-            Assert.Matches("^<prtg>\\s*<error>2</error>\\s*<text>Cannot complete login due to an incorrect user name or password.</text>\\s*</prtg>\\s*$", output);
+            Assert.Matches(ErrorDocument("Cannot complete login due to an incorrect user name or password."), output);
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -161,7 +169,7 @@ namespace VMwarevCenter5xSensor.Tests
             listener.Stop();
             (code, output) = Run("-s=127.0.0.1:" + unused, "-u=root", "-p=vmware-5x", "-l=vm");
             Assert.Equal(2, code);
-            Assert.Matches("^<prtg>\\s*<error>2</error>\\s*<text>[^<]*Connection refused[^<]*</text>\\s*</prtg>\\s*$", output);
+            Assert.Matches(ErrorDocument("[^<]*Connection refused[^<]*"), output);
         }
 
         [Fact]
@@ -220,7 +228,7 @@ namespace VMwarevCenter5xSensor.Tests
 
             (code, output) = RunOn(standIn, "-m=3", "-a=error");
             Assert.Equal(2, code);
-            Assert.Matches("^<prtg>\\s*<error>2</error>\\s*<text>The Virtual Machine is powered Off...!</text>\\s*</prtg>\\s*$", output);
+            Assert.Matches(ErrorDocument("The Virtual Machine is powered Off...!"), output);
         }
 
         [Fact]
@@ -228,11 +236,11 @@ namespace VMwarevCenter5xSensor.Tests
         {
             (int code, string output) = RunOn(standIn, "-m=");
             Assert.Equal(2, code);
-            Assert.Matches("^<prtg>\\s*<error>2</error>\\s*<text>MOID should not be empty</text>\\s*</prtg>\\s*$", output);
+            Assert.Matches(ErrorDocument("MOID should not be empty"), output);
 
             (code, output) = RunOn(standIn, "-m=vm-99");
             Assert.Equal(2, code);
-            Assert.Matches("^<prtg>\\s*<error>2</error>\\s*<text>No machine found with the given MOID: vm-99</text>\\s*</prtg>\\s*$", output);
+            Assert.Matches(ErrorDocument("No machine found with the given MOID: vm-99"), output);
 
             string inventory = Path.GetTempFileName();
             File.WriteAllText(inventory, File.ReadAllText(Path.Combine(StandIn.Root, "stubs", "inventory.json")).Replace("VMware ESXi 5.5.0", "VMware vCenter Server 5.5.0"));
@@ -242,7 +250,7 @@ namespace VMwarevCenter5xSensor.Tests
             }
             File.Delete(inventory);
             Assert.Equal(2, code);
-            Assert.Matches("^<prtg>\\s*<error>2</error>\\s*<text>This command line works for ESX or ESXi server, [^<]*</text>\\s*</prtg>\\s*$", output);
+            Assert.Matches(ErrorDocument("This command line works for ESX or ESXi server, [^<]*"), output);
         }
     }
 }
