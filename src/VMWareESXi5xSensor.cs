@@ -228,9 +228,9 @@ namespace VMwarevCenter5xSensor
 
                     DateTime time;
                     time = _service.CurrentTime(_svcRef);
-                    DateTime startTime = time.Subtract(new TimeSpan(0, 0, 20));
+                    DateTime startTime = time.Subtract(new TimeSpan(0, 0, _interval));
                     LogMessageToFile("PrintEntityCounters_retrievedServerTime");
-                    Int32 sampleIntervalId = 20;
+                    Int32 sampleIntervalId = _interval;
                     PerfMetricId[] Ids = _service.QueryAvailablePerfMetric(perfMgr, target, startTime, false, time, false, sampleIntervalId, true);
                     LogMessageToFile("PrintEntityCounters_retrievedAvailablePerfMetrics");
                     if (Ids != null && Ids.Length > 0)
@@ -362,8 +362,8 @@ namespace VMwarevCenter5xSensor
                                     }
                                     else
                                     {
-                                        VirtualMachineSummary vms = (VirtualMachineSummary)getProperties(query.entity, new String[] { "summary" })[0];
-                                        if (Convert.ToString(vms.runtime.powerState).Equals("poweredOff"))
+                                        Object powerState = getProperties(query.entity, new String[] { "runtime.powerState" })[0];
+                                        if (Convert.ToString(powerState).Equals("poweredOff"))
                                         {
                                             handlePowerOffState(target, Ids, sampleIntervalId, entityType);
                                         }
@@ -561,11 +561,6 @@ namespace VMwarevCenter5xSensor
                     prtgUnit = unit;
                     break;
             }
-            if (_alarm == "warn")
-            {
-                warning = "<warning>1</warning>";
-            }
-
             result = "<result>" + Environment.NewLine;
 
             if (custom)
@@ -629,10 +624,8 @@ namespace VMwarevCenter5xSensor
                 ServiceContent serviceContent2 = _service.RetrieveServiceContent(mor_ServiceInstance2);
                 _service.Logout(serviceContent2.sessionManager);
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                iExitCode = 2;
-                sErrorMessage = ex.Message;
             }
             if (iExitCode < 2)
             {
@@ -817,7 +810,7 @@ namespace VMwarevCenter5xSensor
             }
             catch (Exception)
             {
-                return vals;
+                throw;
             }
             return vals;
         }
@@ -1053,7 +1046,7 @@ namespace VMwarevCenter5xSensor
                     {
                         sXmlInput = sXmlInput +
                                     "<result>" + Environment.NewLine +
-                                    "<name>" + name + "</name>" + Environment.NewLine +
+                                    "<name>" + System.Security.SecurityElement.Escape(name) + "</name>" + Environment.NewLine +
                                     "<id>" + target.Value + "</id>" + Environment.NewLine +
                                     "</result>" + Environment.NewLine;
                     }

@@ -229,6 +229,11 @@ namespace VMwarevCenter5xSensor.Tests
             (code, output) = RunOn(standIn, "-m=3", "-a=error");
             Assert.Equal(2, code);
             Assert.Matches(ErrorDocument("The Virtual Machine is powered Off...!"), output);
+
+            // a running VM's channels carry no warning
+            (code, output) = RunOn(standIn, "-m=1", "-a=warn");
+            Assert.Equal(0, code);
+            Assert.DoesNotContain("<warning>", output);
         }
 
         [Fact]

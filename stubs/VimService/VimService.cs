@@ -21,6 +21,8 @@ namespace VMWare.VimService
     [XmlInclude(typeof(PerfCounterInfo[]))]
     [XmlInclude(typeof(VirtualMachineSummary))]
     [XmlInclude(typeof(HostListSummary))]
+    [XmlInclude(typeof(VirtualMachinePowerState))]
+    [XmlInclude(typeof(HostSystemPowerState))]
     public class VimService : SoapHttpClientProtocol
     {
         public event LoginCompletedEventHandler LoginCompleted;
@@ -260,6 +262,15 @@ namespace VMWare.VimService
         poweredOff,
         poweredOn,
         suspended,
+    }
+
+    [XmlType(Namespace = "urn:vim25")]
+    public enum HostSystemPowerState
+    {
+        poweredOn,
+        poweredOff,
+        standBy,
+        unknown,
     }
 
     [XmlType(Namespace = "urn:vim25")]
