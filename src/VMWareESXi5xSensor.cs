@@ -616,13 +616,13 @@ namespace VMwarevCenter5xSensor
 
         private static void PrintOutput(int iExitCode)
         {
-            ManagedObjectReference mor_ServiceInstance2 = new ManagedObjectReference();
-            mor_ServiceInstance2.type = "ServiceInstance";
-            mor_ServiceInstance2.Value = "ServiceInstance";
+            ManagedObjectReference serviceInstance = new ManagedObjectReference();
+            serviceInstance.type = "ServiceInstance";
+            serviceInstance.Value = "ServiceInstance";
             try
             {
-                ServiceContent serviceContent2 = _service.RetrieveServiceContent(mor_ServiceInstance2);
-                _service.Logout(serviceContent2.sessionManager);
+                ServiceContent serviceContent = _service.RetrieveServiceContent(serviceInstance);
+                _service.Logout(serviceContent.sessionManager);
             }
             catch(Exception)
             {
@@ -778,12 +778,12 @@ namespace VMwarevCenter5xSensor
                 PropertyFilterSpec pfSpec = new PropertyFilterSpec();
                 pfSpec.propSet = new PropertySpec[] { pSpec };
                 pfSpec.objectSet = new ObjectSpec[] { objSpec };
-                ManagedObjectReference mor_ServiceInstance2 = new ManagedObjectReference();
-                mor_ServiceInstance2.type = "ServiceInstance";
-                mor_ServiceInstance2.Value = "ServiceInstance";
-                ServiceContent serviceContent2 = _service.RetrieveServiceContent(mor_ServiceInstance2);
+                ManagedObjectReference serviceInstance = new ManagedObjectReference();
+                serviceInstance.type = "ServiceInstance";
+                serviceInstance.Value = "ServiceInstance";
+                ServiceContent serviceContent = _service.RetrieveServiceContent(serviceInstance);
                 ObjectContent[] ocs = new ObjectContent[20];
-                ocs = _service.RetrieveProperties(serviceContent2.propertyCollector, new PropertyFilterSpec[] { pfSpec });
+                ocs = _service.RetrieveProperties(serviceContent.propertyCollector, new PropertyFilterSpec[] { pfSpec });
                 vals = new object[properties.Length];
                 if (ocs != null)
                 {
