@@ -226,8 +226,7 @@ namespace VMwarevCenter5xSensor
                     if (_moid != null && _moid.Length > 0 && _moid != target.Value)
                         continue;
 
-                    DateTime time;
-                    time = _service.CurrentTime(_svcRef);
+                    DateTime time = _service.CurrentTime(_svcRef);
                     DateTime startTime = time.Subtract(new TimeSpan(0, 0, _interval));
                     LogMessageToFile("PrintEntityCounters_retrievedServerTime");
                     Int32 sampleIntervalId = _interval;
@@ -259,9 +258,7 @@ namespace VMwarevCenter5xSensor
                             {
                                 if (query.entity != null)
                                 {
-                                    PerfEntityMetricBase[] pValues = null;
-
-                                    pValues = _service.QueryPerf(perfMgr, qSpecs);
+                                    PerfEntityMetricBase[] pValues = _service.QueryPerf(perfMgr, qSpecs);
 
                                     if (pValues != null && pValues.Length > 0)
                                     {
@@ -388,8 +385,7 @@ namespace VMwarevCenter5xSensor
 
         public static void handlePowerOffState(ManagedObjectReference mor, PerfMetricId[] Ids, int intervalID, String entityType)
         {
-            PerfQuerySpec query;
-            query = new PerfQuerySpec();
+            PerfQuerySpec query = new PerfQuerySpec();
             query.entity = mor;
             query.metricId = Ids;
             query.maxSample = 1;
@@ -651,8 +647,7 @@ namespace VMwarevCenter5xSensor
             _svcRef.Value = "ServiceInstance";
             try
             {
-                String httpsHost;
-                httpsHost = String.Format("https://{0}/sdk", url);
+                String httpsHost = String.Format("https://{0}/sdk", url);
                 _service = new VMWare.VimService.VimService();
                 _service.Url = httpsHost;
                 _service.CookieContainer = new CookieContainer();
@@ -782,8 +777,7 @@ namespace VMwarevCenter5xSensor
                 serviceInstance.type = "ServiceInstance";
                 serviceInstance.Value = "ServiceInstance";
                 ServiceContent serviceContent = _service.RetrieveServiceContent(serviceInstance);
-                ObjectContent[] ocs = new ObjectContent[20];
-                ocs = _service.RetrieveProperties(serviceContent.propertyCollector, new PropertyFilterSpec[] { pfSpec });
+                ObjectContent[] ocs = _service.RetrieveProperties(serviceContent.propertyCollector, new PropertyFilterSpec[] { pfSpec });
                 vals = new object[properties.Length];
                 if (ocs != null)
                 {
@@ -1026,8 +1020,7 @@ namespace VMwarevCenter5xSensor
             pfSpec.objectSet[0].obj = useroot;
             pfSpec.objectSet[0].skip = false;
             pfSpec.objectSet[0].selectSet = selectionSpecs;
-            ObjectContent[] ocs = null;
-            ocs = _service.RetrieveProperties(usecoll, new PropertyFilterSpec[] { pfSpec });
+            ObjectContent[] ocs = _service.RetrieveProperties(usecoll, new PropertyFilterSpec[] { pfSpec });
             return ocs;
         }
 
