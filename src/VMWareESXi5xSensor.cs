@@ -885,9 +885,9 @@ namespace VMwarevCenter5xSensor
             return ((PropertySpec[])pSpecs.ToArray(typeof(PropertySpec)));
         }
 
-        public String getPerformenceCounter(String counterId)
+        public String getPerformenceCounter(String counterType)
         {
-            switch (counterId)
+            switch (counterType)
             {
                 case "net.usage": 
                     return "Network usage";
