@@ -511,7 +511,6 @@ namespace VMwarevCenter5xSensor
         {
             String prtgUnit;
             String volume = String.Empty;
-            String warning = String.Empty;
             String values = String.Empty;
             String result = String.Empty;
             bool custom = false;
@@ -579,7 +578,6 @@ namespace VMwarevCenter5xSensor
             }
 
             result = result +
-                warning +
                 "</result>" + Environment.NewLine;
 
             channels.Add(channel, result);
